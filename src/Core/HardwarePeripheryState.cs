@@ -1,0 +1,8 @@
+namespace Melbeto.Communication.Core
+{
+    public enum HardwarePeripheryState
+    {
+        Closed,
+        Opened
+    }
+}
