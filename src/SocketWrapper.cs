@@ -88,6 +88,7 @@ namespace Melbeto.Communication.Socet
                 // Connect blocks and throws if the host is unreachable, so a failed reopen leaves
                 // a new, unconnected client in place.
                 _client.Connect(Host, Port);
+                _stateChanged?.Invoke(HardwarePeripheryState.Opened);
 
             }
         }
@@ -121,6 +122,7 @@ namespace Melbeto.Communication.Socet
                     // Cleared even if Close throws, so IsOpen reports false and the next write
                     // reconnects.
                     _client = null;
+                    _stateChanged?.Invoke(HardwarePeripheryState.Closed);
                 }
 
         }
