@@ -1,0 +1,84 @@
+using System.Collections.Generic;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+
+using Melbeto.Communication.Core;
+using Melbeto.Communication.Socet;
+using Xunit;
+
+namespace Melbeto.Communication.Tests
+{
+    // A TcpListener on loopback plays the device.
+    public class SocketWrapperTests
+    {
+        private readonly TcpListener _device = new TcpListener(IPAddress.Loopback, 0);
+        private readonly List<HardwarePeripheryState> _states = new List<HardwarePeripheryState>();
+
+        private SocketWrapper CreateSocket()
+        {
+            _device.Start();
+            var socket = new SocketWrapper { Host = "127.0.0.1", Port = ((IPEndPoint)_device.LocalEndpoint).Port };
+            socket.StateChanged += _states.Add;
+            return socket;
+        }
+
+        [Fact]
+        public void OpenWritesAndReads()
+        {
+            var socket = CreateSocket();
+            socket.Open();
+            using (var device = _device.AcceptTcpClient())
+            {
+                Assert.True(socket.IsOpen);
+                Assert.Equal(new[] { HardwarePeripheryState.Opened }, _states);
+
+                socket.Write(new byte[] { 1, 2, 3 });
+                var received = new byte[3];
+                Assert.Equal(3, device.GetStream().Read(received, 0, 3));
+                Assert.Equal(new byte[] { 1, 2, 3 }, received);
+
+                device.GetStream().Write(new byte[] { 4, 5, 6, 7 }, 0, 4);
+                Assert.Equal(new byte[] { 4, 5 }, socket.ReadArray(2));
+                Assert.True(SpinWait.SpinUntil(() => socket.BytesToRead == 2, 2000));
+                Assert.Equal(new byte[] { 6, 7 }, socket.Read());
+            }
+            socket.Close();
+            _device.Stop();
+        }
+
+        [Fact]
+        public void CloseThenWriteReconnects()
+        {
+            var socket = CreateSocket();
+            socket.Open();
+            using (_device.AcceptTcpClient())
+            {
+                socket.Close();
+                Assert.False(socket.IsOpen);
+                Assert.Null(socket.ReadArray(1));
+
+                socket.WriteArray(new byte[] { 9 });
+                using (var device = _device.AcceptTcpClient())
+                {
+                    Assert.Equal(9, device.GetStream().ReadByte());
+                }
+            }
+            Assert.True(socket.IsOpen);
+            Assert.Equal(new[] { HardwarePeripheryState.Opened, HardwarePeripheryState.Closed, HardwarePeripheryState.Opened }, _states);
+            socket.Close();
+            _device.Stop();
+        }
+
+        [Fact]
+        public void OpenWithoutDeviceThrows()
+        {
+            var socket = CreateSocket();
+            _device.Stop();
+
+            Assert.Throws<SocketException>(() => socket.Open());
+            Assert.False(socket.IsOpen);
+            Assert.Empty(_states);
+        }
+    }
+}
