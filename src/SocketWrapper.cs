@@ -47,9 +47,16 @@ namespace Melbeto.Communication.Socet
                 var stream = _client.GetStream();
                 byte[] readBytes = new byte[length];
                 stream.ReadTimeout = 4000;
-                // A single Read can return fewer bytes than requested; the rest of the array then
-                // stays zero and is still returned.
-                stream.Read(readBytes, 0, readBytes.Length);
+                // A single Read can return fewer bytes than requested, so read until the array is
+                // full; a peer that closes first makes the read fail.
+                int offset = 0;
+                while (offset < readBytes.Length)
+                {
+                    int read = stream.Read(readBytes, offset, readBytes.Length - offset);
+                    if (read == 0)
+                        return null;
+                    offset += read;
+                }
                 return readBytes;
             }
             catch

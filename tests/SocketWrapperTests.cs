@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using System.Threading.Tasks;
 
 using Melbeto.Communication.Core;
 using Melbeto.Communication.Socet;
@@ -42,6 +43,11 @@ namespace Melbeto.Communication.Tests
                 Assert.Equal(new byte[] { 4, 5 }, socket.ReadArray(2));
                 Assert.True(SpinWait.SpinUntil(() => socket.BytesToRead == 2, 2000));
                 Assert.Equal(new byte[] { 6, 7 }, socket.Read());
+
+                // A message in two segments is read whole.
+                device.GetStream().Write(new byte[] { 8 }, 0, 1);
+                Task.Delay(200).ContinueWith(_ => device.GetStream().Write(new byte[] { 9 }, 0, 1));
+                Assert.Equal(new byte[] { 8, 9 }, socket.ReadArray(2));
             }
             socket.Close();
             _device.Stop();
@@ -65,6 +71,8 @@ namespace Melbeto.Communication.Tests
                 }
             }
             Assert.True(socket.IsOpen);
+            // The device has closed the connection, so nothing more can be read.
+            Assert.Null(socket.ReadArray(1));
             Assert.Equal(new[] { HardwarePeripheryState.Opened, HardwarePeripheryState.Closed, HardwarePeripheryState.Opened }, _states);
             socket.Close();
             _device.Stop();
