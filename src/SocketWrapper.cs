@@ -75,7 +75,7 @@ namespace Melbeto.Communication.Socet
         {
             get
             {
-                return _client.Available;
+                return _client != null ? _client.Available : 0;
             }
         }
 
@@ -142,7 +142,7 @@ namespace Melbeto.Communication.Socet
         public byte[] Read()
         {
             // Reads only what is already buffered; when nothing is waiting this asks for zero
-            // bytes and returns an empty array.
+            // bytes and returns an empty array, or null after Close.
             byte[] read = this.ReadArray(BytesToRead);
 
             return read;

@@ -63,6 +63,7 @@ namespace Melbeto.Communication.Tests
                 socket.Close();
                 Assert.False(socket.IsOpen);
                 Assert.Null(socket.ReadArray(1));
+                Assert.Null(socket.Read());
 
                 socket.WriteArray(new byte[] { 9 });
                 using (var device = _device.AcceptTcpClient())
