@@ -85,7 +85,6 @@ namespace Melbeto.Communication.Socet
         /// </summary>
         private void ReOpenSocketIfNeeded()
         {
-            var IsOpen = _client != null && _client.Connected;
             if (!IsOpen)
             {
                 if (_client != null)
