@@ -89,7 +89,6 @@ namespace Melbeto.Communication.Socet
             {
                 if (_client != null)
                     _client.Close();
-                _client = null;
                 _client = new TcpClient();
                 // Connect blocks and throws if the host is unreachable, so a failed reopen leaves
                 // a new, unconnected client in place.
@@ -142,9 +141,7 @@ namespace Melbeto.Communication.Socet
         {
             // Reads only what is already buffered; when nothing is waiting this asks for zero
             // bytes and returns an empty array, or null after Close.
-            byte[] read = this.ReadArray(BytesToRead);
-
-            return read;
+            return this.ReadArray(BytesToRead);
         }
 
 
